@@ -64,6 +64,14 @@ namespace ObleRio.Tests {
         }
 
         [Fact]
+        public void SampleRestoresFilledFields() {
+            Paths[0].Text = @"C:\other\logs"; Paths[1].Text = @"E:\logs";
+            Click("Nümunə");
+            Assert.Equal(new[] { SampleSrc, SampleDst }, Paths.Select(t => t.Text));
+            Assert.Contains("mklink /D \"" + SampleSrc + "\" \"" + SampleDst + "\"", Out.Text);
+        }
+
+        [Fact]
         public void CopyPutsTheScriptOnTheClipboard() {
             Clipboard.SetText("before");
             string status = _form.Status;

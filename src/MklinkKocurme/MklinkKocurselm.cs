@@ -40,9 +40,8 @@ namespace ObleRio.MklinkKocurme {
             bar.Controls.Add(Ky.Btn("⚙  Əmr yarat (göstər)", true, (s, e) => Generate()));
             bar.Controls.Add(Ky.Btn("Kopyala", false, (s, e) => { if (_out.TextLength > 0) { Clipboard.SetText(_out.Text); Status = "Əmrlər panoya kopyalandı."; } }));
             bar.Controls.Add(Ky.Btn(".bat saxla", false, (s, e) => SaveBat()));
-            // This button only regenerates the script; Generate refills the sample paths only when
-            // a field is empty.
-            bar.Controls.Add(Ky.Btn("Nümunə", false, (s, e) => Generate()));
+            // A blanked field makes Generate put both sample paths back before it regenerates.
+            bar.Controls.Add(Ky.Btn("Nümunə", false, (s, e) => { _src.Text = ""; Generate(); }));
             _out.Multiline = true; _out.ReadOnly = true; _out.Dock = DockStyle.Fill; _out.Font = Ky.Mono;
             _out.BackColor = Color.FromArgb(30, 30, 30); _out.ForeColor = Color.FromArgb(230, 230, 230);
             _out.ScrollBars = ScrollBars.Both; _out.WordWrap = false; _out.BorderStyle = BorderStyle.FixedSingle;
