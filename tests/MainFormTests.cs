@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
-using ObleRio;
 using ObleRio.MklinkKocurme;
 using Xunit;
 
@@ -29,7 +28,7 @@ namespace ObleRio.Tests {
         public void StartShowsTheWindowWithTheSamplePaths() {
             Assert.Equal("mklink Köçürmə – ObleRio", _form.Text);
             Assert.Equal(new[] { SampleSrc, SampleDst }, Paths.Select(t => t.Text));
-            Assert.Equal(4, new[] { "⚙  Əmr yarat (göstər)", "Kopyala", ".bat saxla", "Nümunə" }.Count(t => All(_form).OfType<Button>().Any(b => b.Text == t)));
+            Assert.All(new[] { "⚙  Əmr yarat (göstər)", "Kopyala", ".bat saxla", "Nümunə" }, t => Find<Button>(b => b.Text == t));
             Assert.Equal("", Out.Text);
         }
 
