@@ -4,6 +4,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Windows.Forms;
 using ObleRio.MklinkKocurme;
 using Xunit;
@@ -97,6 +98,30 @@ namespace ObleRio.Tests {
                 for (int i = 0; i < 50 && !File.Exists(got); i++) System.Threading.Thread.Sleep(100);
                 Assert.Equal("https://oblerio.example", File.ReadAllText(got).Trim());
             } finally { Environment.SetEnvironmentVariable("PATH", path); Directory.Delete(dir, true); }
+        }
+
+        [Fact]
+        public void SaveBatWritesTheScriptForCmd() {
+            string bat = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".bat");
+            Paths[0].Text = @"C:\Sənədlər\arxiv"; Paths[1].Text = @"D:\Köçürülən\arxiv";
+            // The save dialog is modal, so a timer types the file name into it and presses Save.
+            var timer = new Timer { Interval = 300 };
+            timer.Tick += (s, e) => {
+                timer.Stop();
+                var dialog = Application.OpenForms.Cast<Form>().Single(f => f != _form);
+                All(dialog).OfType<ComboBox>().Single(c => c.Text == "mklink_kocurme.bat").Text = bat;
+                All(dialog).OfType<Button>().Single(b => b.Text == "Save").PerformClick();
+            };
+            timer.Start();
+            Click(".bat saxla");
+            try {
+                // UTF-8 without a BOM, and cmd is switched to UTF-8 before the paths are read.
+                string text = Encoding.UTF8.GetString(File.ReadAllBytes(bat));
+                Assert.Equal(Out.Text, text);
+                Assert.Contains("set SRC=\"C:\\Sənədlər\\arxiv\"", text);
+                Assert.InRange(text.IndexOf("chcp 65001 >nul"), 0, text.IndexOf("set SRC="));
+                Assert.StartsWith("Saxlanıldı: " + bat, _form.Status);
+            } finally { File.Delete(bat); }
         }
 
         // The program started as a user would, with the screenshot flags.

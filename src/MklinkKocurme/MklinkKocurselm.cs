@@ -61,6 +61,9 @@ namespace ObleRio.MklinkKocurme {
             sb.AppendLine(":: ObleRio — qovluğu başqa diskə köçürüb mklink keçidi qoyur");
             sb.AppendLine(":: Administrator cmd-də işə salın. Hər addımdan sonra nəticəni yoxlayın.");
             sb.AppendLine("@echo off");
+            // cmd reads a .bat in the OEM code page; switching to UTF-8, which SaveBat writes without
+            // a BOM, before the first path keeps non-ASCII folder names intact.
+            sb.AppendLine("chcp 65001 >nul");
             // The variables store the paths with their quotes included, so %SRC% and %DST% expand
             // to quoted paths that survive spaces such as "Program Files".
             sb.AppendLine("set SRC=\"" + src + "\"");
@@ -113,7 +116,7 @@ namespace ObleRio.MklinkKocurme {
             // An empty preview is filled first, so the saved file always contains a script.
             if (_out.TextLength == 0) Generate();
             using (var d = new SaveFileDialog { Filter = "Bat skript (*.bat)|*.bat", FileName = "mklink_kocurme.bat" })
-                if (d.ShowDialog(this) == DialogResult.OK) { File.WriteAllText(d.FileName, _out.Text, Encoding.Default); Status = "Saxlanıldı: " + d.FileName + " — administrator kimi işə salın."; }
+                if (d.ShowDialog(this) == DialogResult.OK) { File.WriteAllText(d.FileName, _out.Text, new UTF8Encoding(false)); Status = "Saxlanıldı: " + d.FileName + " — administrator kimi işə salın."; }
         }
         /// <summary>
         /// The screenshot mode captures the generated script instead of an empty output box.
